@@ -530,7 +530,8 @@ namespace ZalroLia.PhotoManager
 			(_logger as Logger).InitLogger(loggingLevel, _dataFolder);
 
 			Assembly exeAssembly = Assembly.GetExecutingAssembly();
-			exeAssembly.ModuleResolve += new ModuleResolveEventHandler(this.App_ModuleResolve);
+			// Mono leaves an assembly's ModuleResolve event unset and throws on it.
+			if (Type.GetType("Mono.Runtime") == null) exeAssembly.ModuleResolve += new ModuleResolveEventHandler(this.App_ModuleResolve);
 			AssemblyName an					= exeAssembly.GetName (false);			// no codebase
 			_majorVersion					= an.Version.Major;
 			_minorVersion					= an.Version.Minor;
@@ -790,7 +791,7 @@ namespace ZalroLia.PhotoManager
 			app._pluginMgr.PluginLoaded -= new PluginEventHandler(app.PluginMgr_PluginLoaded);
 
 			Assembly exeAssembly = Assembly.GetExecutingAssembly();
-			exeAssembly.ModuleResolve -= new ModuleResolveEventHandler(app.App_ModuleResolve);
+			if (Type.GetType("Mono.Runtime") == null) exeAssembly.ModuleResolve -= new ModuleResolveEventHandler(app.App_ModuleResolve);
 
 			// App event remove
 			Application.Idle -= new EventHandler(app.Application_Idle);

@@ -5,7 +5,6 @@ using System.Windows.Forms;
 namespace ZalroLia.PhotoManager
 	{
 	using ZalroLia.PluginLib;
-	using ZalroLia.PluginLib.Preferences;
 	using ZalroLia.UtilityLib;
 
 	/// <summary>

@@ -12,6 +12,7 @@ using ZalroLia.PhotoManager;
 using ZalroLia.Controls;
 using ZalroLia.PluginLib;
 using ZalroLia.UtilityLib;
+using Win32 = ZalroLia.UtilityLib.Win32;
 
 namespace ZalroLia.PhotoManager
 	{
