@@ -28,6 +28,7 @@ namespace ZalroLia.PhotoManager
 		private MenuItemWrapper _fileImportMenuItem;
 		private MenuItemWrapper _fileMenuItem;
 		private MenuItemWrapper _editMenuItem;
+		private MenuItemWrapper _editPreferencesMenuItem;
 		private MenuItemWrapper _toolsMenuItem;
 		private MenuItemWrapper _exitMenuItem;
 		private MenuItemWrapper _pluginManagerMenuItem;
@@ -221,6 +222,7 @@ namespace ZalroLia.PhotoManager
 
 			_fileMenuItem = new MenuItemWrapper();
 			_editMenuItem = new MenuItemWrapper();
+			_editPreferencesMenuItem = new MenuItemWrapper();
 			_toolsMenuItem = new MenuItemWrapper();
 			_pluginManagerMenuItem = new MenuItemWrapper();
 			_windowsMenuItem = new MenuItemWrapper();
@@ -242,6 +244,7 @@ namespace ZalroLia.PhotoManager
 			// 
 			// uiHandlerMenuItem_EDIT
 			// 
+			this._editMenuItem.Items.AddRange(new ZalroLia.PluginLib.IMenuItem[]{this._editPreferencesMenuItem});
 			this._editMenuItem.Text = "&Edit";
 			this._editMenuItem.MenuIDTag = ZalroLia.PluginLib.MenuIDTagEnum.MnuEDIT;
 			// 
@@ -271,6 +274,14 @@ namespace ZalroLia.PhotoManager
 			// kept in agreement.
 			this._pluginManagerMenuItem.ParentMenuItem=this._toolsMenuItem;
 			this._pluginManagerMenuItem.MenuIDTag = ZalroLia.PluginLib.MenuIDTagEnum.MnuTOOLS_PLUGINMGR;
+
+			// 
+			// menuItemSubmenu_EditPreferences
+			// 
+			this._editPreferencesMenuItem.Text = "&Preferences...";
+			this._editPreferencesMenuItem.Clicked += new EventHandler(OnEditPreferencesMenuItem_Clicked);
+			this._editPreferencesMenuItem.ParentMenuItem=this._editMenuItem;
+			this._editPreferencesMenuItem.MenuIDTag = ZalroLia.PluginLib.MenuIDTagEnum.MnuEDIT_PREFERENCES;
 
 			// 
 			// uiHandlerMenuItem_FILEIMPORT
@@ -305,6 +316,24 @@ namespace ZalroLia.PhotoManager
 		{
 			LoadControlTabs();
 			LoadMainTabs();
+			LoadImporterMenuItems();
+		}
+
+		/// <summary>
+		/// One File > Import item per importer plugin, named after the plugin so that
+		/// OnFileImporterMenuItem_Clicked can find it again.
+		/// </summary>
+		private void LoadImporterMenuItems()
+		{
+			foreach (ZalroLia.PluginLib.IPlugin importer in _application.PluginManager.GetPluginsByType(typeof(ZalroLia.PluginLib.IImageImporter)))
+			{
+				MenuItemWrapper item = new MenuItemWrapper();
+				item.Name = importer.PluginName;
+				item.Text = importer.PluginName;
+				item.ParentMenuItem = this._fileImportMenuItem;
+				item.Clicked += new EventHandler(OnFileImporterMenuItem_Clicked);
+				this._fileImportMenuItem.Items.Add(item);
+			}
 		}
 
 		private void LoadControlTabs()
@@ -387,6 +416,14 @@ namespace ZalroLia.PhotoManager
 		{
 			PluginManagementForm formPluginManager=new PluginManagementForm();
 			formPluginManager.ShowDialog(this);
+		}
+
+		private void OnEditPreferencesMenuItem_Clicked(object sender, System.EventArgs e)
+		{
+			using (Preferences preferences = new Preferences())
+			{
+				preferences.ShowDialog(this);
+			}
 		}
 
 		private void OnFileImporterMenuItem_Clicked(object sender, System.EventArgs e)

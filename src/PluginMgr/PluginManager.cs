@@ -118,6 +118,7 @@ namespace ZalroLia.PhotoManager.PluginMgr
 			OnPluginLoaded(pluginDescriptor.Instance);
 			pluginDescriptor.Type = pluginDescriptor.Instance.GetType();
 			pluginDescriptor.Instance.Initialize(_app);
+			pluginDescriptor.Loaded = true;
 			// Extension and viewer registration happen only after Initialize.
 			CheckSpecialPlugins(pluginDescriptor);
 			return pluginDescriptor.Instance;
