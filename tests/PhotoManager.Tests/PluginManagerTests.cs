@@ -1,0 +1,154 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Xunit;
+using ZalroLia.PhotoManager.Configuration;
+using ZalroLia.PluginLib;
+
+namespace ZalroLia.PhotoManager.Tests
+{
+	public class PluginManagerTests
+	{
+		/// <summary>Answers the Add dialog with the given file.</summary>
+		private static void ChooseFile(string path)
+		{
+			TestApp.WhenShown(delegate(Form f) { return TestApp.FindButton(f, "Open") != null; }, delegate(Form dialog)
+			{
+				ComboBox name = Descendants(dialog).OfType<ComboBox>().First(delegate(ComboBox c) { return c.DropDownStyle == ComboBoxStyle.DropDown; });
+				name.Text = path;
+				TestApp.FindButton(dialog, "Open").PerformClick();
+			});
+		}
+
+		private static System.Collections.Generic.IEnumerable<Control> Descendants(Control parent)
+		{
+			foreach (Control c in parent.Controls)
+			{
+				yield return c;
+				foreach (Control d in Descendants(c))
+					yield return d;
+			}
+		}
+
+		[Fact]
+		public void AddCopiesAPluginAssemblyLoadsListsAndSavesIt()
+		{
+			TestApp.Sta(delegate
+			{
+				using (TestApp test = new TestApp())
+				{
+					PhotoManagerApp app = test.Start();
+					File.Delete(test.Folder + "Plugins/PhotoManager.Tests.dll");
+					string source = typeof(TestPlugin).Assembly.Location;
+					int exported = typeof(TestPlugin).Assembly.GetExportedTypes().Count(delegate(Type t) { return typeof(IPlugin).IsAssignableFrom(t); });
+
+					using (PluginManagementForm form = new PluginManagementForm())
+					{
+						form.Show();
+						ChooseFile(source);
+						((Button)TestApp.Get(form, "_buttonAdd")).PerformClick();
+
+						Assert.True(File.Exists(test.Folder + "Plugins/PhotoManager.Tests.dll"));
+						ListView list = (ListView)TestApp.Get(form, "_listPlugins");
+						Assert.Equal(exported, list.Items.Count);
+						Assert.Equal(exported, list.SmallImageList.Images.Count);
+						Assert.All(app.PluginManager.GetDescriptors(), delegate(PluginMgr.PluginDescriptor d) { Assert.True(d.Loaded); Assert.Same(app, ((TestPlugin)d.Instance).App); });
+						Assert.Equal(exported, new ConfigManager(app, "plugins").GetInt32Value("Plugins", "Count", 0));
+						Assert.Equal(Path.GetDirectoryName(source), new ConfigManager(app, "PhotoManager").GetValue("Directories", "LastPluginDirectory", ""));
+					}
+				}
+			});
+		}
+
+		[Fact]
+		public void AddOfAFileThatIsNoAssemblyShowsTheErrorAndAddsNothing()
+		{
+			TestApp.Sta(delegate
+			{
+				using (TestApp test = new TestApp())
+				{
+					PhotoManagerApp app = test.Start();
+					string bad = test.Folder + "Bad.dll";
+					File.WriteAllText(bad, "not an assembly");
+					string shown = null;
+
+					using (PluginManagementForm form = new PluginManagementForm())
+					{
+						form.Show();
+						ChooseFile(bad);
+						TestApp.WhenShown(delegate(Form f) { return f.GetType().Name == "MessageBoxForm"; }, delegate(Form box) { shown = box.GetType().Name; box.Close(); });
+						((Button)TestApp.Get(form, "_buttonAdd")).PerformClick();
+
+						Assert.NotNull(shown);
+						Assert.Empty(((ListView)TestApp.Get(form, "_listPlugins")).Items);
+						Assert.Empty(app.PluginManager.GetDescriptors());
+						Assert.False(File.Exists(test.Folder + "Plugins/Bad.dll"));
+						Assert.Equal(0, new ConfigManager(app, "plugins").GetInt32Value("Plugins", "Count", 0));
+					}
+				}
+			});
+		}
+
+		[Fact]
+		public void ConfigureHostsThePluginsPageOkAppliesAndCancelCancels()
+		{
+			TestApp.Sta(delegate
+			{
+				using (TestApp test = new TestApp(typeof(ControlTabPlugin)))
+				{
+					test.Start();
+					ControlTabPlugin plugin = test.Plugin<ControlTabPlugin>();
+					using (PluginManagementForm form = new PluginManagementForm())
+					{
+						form.Show();
+						((ListView)TestApp.Get(form, "_listPlugins")).Items[0].Selected = true;
+						Button configure = (Button)TestApp.Get(form, "_buttonConfigure");
+						Assert.True(configure.Enabled);
+
+						foreach (string button in new string[] { "OK", "Cancel" })
+						{
+							bool hosted = false;
+							TestApp.WhenShown(delegate(Form f) { return f is PluginConfigurationForm; }, delegate(Form dialog)
+							{
+								hosted = Descendants(dialog).Contains(plugin.Page);
+								TestApp.FindButton(dialog, button).PerformClick();
+							});
+							configure.PerformClick();
+							Assert.True(hosted);
+						}
+						Assert.Equal(1, plugin.Applied);
+						Assert.Equal(1, plugin.Cancelled);
+					}
+				}
+			});
+		}
+
+		[Fact]
+		public void ConfigurePluginOpensThePageAndScriptableObjectsEndWithTheApplication()
+		{
+			TestApp.Sta(delegate
+			{
+				using (TestApp test = new TestApp(typeof(ControlTabPlugin), typeof(MainTabPlugin)))
+				{
+					PhotoManagerApp app = test.Start();
+					MainTabPlugin plugin = test.Plugin<MainTabPlugin>();
+					bool hosted = false;
+					TestApp.WhenShown(delegate(Form f) { return f is PluginConfigurationForm; }, delegate(Form dialog)
+					{
+						hosted = Descendants(dialog).Contains(plugin.Page) && dialog.Text.Contains("MainTabPlugin");
+						TestApp.FindButton(dialog, "Cancel").PerformClick();
+					});
+					app.ConfigurePlugin(plugin.PluginIdentifier);
+					Assert.True(hosted);
+					Assert.Equal(1, plugin.Cancelled);
+
+					ScriptableObject[] objects = app.GetScriptableObjects();
+					Assert.Equal(new string[] { "ControlTabPlugin", "MainTabPlugin", "Application" }, objects.Select(delegate(ScriptableObject o) { return o.VariableName; }));
+					Assert.Same(plugin, objects[1].ScriptObject);
+					Assert.Same(app, objects[2].ScriptObject);
+				}
+			});
+		}
+	}
+}
