@@ -77,5 +77,59 @@ namespace ZalroLia.PhotoManager.Tests
 				}
 			});
 		}
+
+		[Fact]
+		public void HelpAboutScrollsTheCreditsAndEscClosesIt()
+		{
+			TestApp.Sta(delegate
+			{
+				using (TestApp test = new TestApp())
+				{
+					PhotoManagerApp app = test.Start();
+					test.ShowMainForm();
+					bool scrolled = false;
+					TestApp.WhenShown(delegate(Form f) { return f is AboutForm; }, delegate(Form about)
+					{
+						int start = (int)TestApp.Get(about, "_scrollPos");
+						TestApp.WhenShown(delegate(Form f) { return f == about && (int)TestApp.Get(about, "_scrollPos") < start - 2; }, delegate
+						{
+							scrolled = true;
+							TestApp.Invoke(about, "OnKeyUp", new KeyEventArgs(Keys.Escape));
+						});
+					});
+					((MenuItem)app.AppWindow.MainMenu.FindMenuItemByTag(MenuIDTagEnum.MnuHELP_ABOUT)).PerformClick();
+					Assert.True(scrolled);
+				}
+			});
+		}
+
+		[Fact]
+		public void EditPreferencesAndToolsPluginManagerOpenTheirDialogs()
+		{
+			TestApp.Sta(delegate
+			{
+				using (TestApp test = new TestApp(typeof(ControlTabPlugin)))
+				{
+					PhotoManagerApp app = test.Start();
+					test.ShowMainForm();
+					bool preferences = false, pluginManager = false;
+					TestApp.WhenShown(delegate(Form f) { return f is Preferences; }, delegate(Form dialog)
+					{
+						preferences = dialog.Modal;
+						TestApp.FindButton(dialog, "OK").PerformClick();
+					});
+					((MenuItem)app.AppWindow.MainMenu.FindMenuItemByTag(MenuIDTagEnum.MnuEDIT_PREFERENCES)).PerformClick();
+					Assert.True(preferences);
+
+					TestApp.WhenShown(delegate(Form f) { return f is PluginManagementForm; }, delegate(Form dialog)
+					{
+						pluginManager = ((ListView)TestApp.Get(dialog, "_listPlugins")).Items[0].Text == "ControlTabPlugin";
+						TestApp.FindButton(dialog, "Close").PerformClick();
+					});
+					((MenuItem)app.AppWindow.MainMenu.FindMenuItemByTag(MenuIDTagEnum.MnuTOOLS_PLUGINMGR)).PerformClick();
+					Assert.True(pluginManager);
+				}
+			});
+		}
 	}
 }

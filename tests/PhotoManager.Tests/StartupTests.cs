@@ -46,7 +46,7 @@ namespace ZalroLia.PhotoManager.Tests
 				Assert.Contains(FileSystem.Providers, delegate(IArchiveProvider p) { return p is ArchivePlugin; });
 				Assert.Equal(3, ((System.Collections.ArrayList)TestApp.Get(TestPlugin.SplashSeen, "_icons")).Count);
 
-				form.Invoke(new MethodInvoker(form.Close));
+				form.Invoke(new MethodInvoker(((MenuItem)app.AppWindow.MainMenu.FindMenuItemByTag(MenuIDTagEnum.MnuFILE_EXIT)).PerformClick));
 				Assert.True(main.Join(30000), "Main did not end after the window closed");
 				Assert.True(File.Exists(test.Folder + "ConfigFiles/imgfmtmapping.config"));
 			}
