@@ -15,20 +15,10 @@ namespace ZalroLia.PhotoManager.Tests
 		{
 			TestApp.WhenShown(delegate(Form f) { return TestApp.FindButton(f, "Open") != null; }, delegate(Form dialog)
 			{
-				ComboBox name = Descendants(dialog).OfType<ComboBox>().First(delegate(ComboBox c) { return c.DropDownStyle == ComboBoxStyle.DropDown; });
+				ComboBox name = TestApp.Descendants(dialog).OfType<ComboBox>().First(delegate(ComboBox c) { return c.DropDownStyle == ComboBoxStyle.DropDown; });
 				name.Text = path;
 				TestApp.FindButton(dialog, "Open").PerformClick();
 			});
-		}
-
-		private static System.Collections.Generic.IEnumerable<Control> Descendants(Control parent)
-		{
-			foreach (Control c in parent.Controls)
-			{
-				yield return c;
-				foreach (Control d in Descendants(c))
-					yield return d;
-			}
 		}
 
 		[Fact]
@@ -111,7 +101,7 @@ namespace ZalroLia.PhotoManager.Tests
 							bool hosted = false;
 							TestApp.WhenShown(delegate(Form f) { return f is PluginConfigurationForm; }, delegate(Form dialog)
 							{
-								hosted = Descendants(dialog).Contains(plugin.Page);
+								hosted = TestApp.Descendants(dialog).Contains(plugin.Page);
 								TestApp.FindButton(dialog, button).PerformClick();
 							});
 							configure.PerformClick();
@@ -136,7 +126,7 @@ namespace ZalroLia.PhotoManager.Tests
 					bool hosted = false;
 					TestApp.WhenShown(delegate(Form f) { return f is PluginConfigurationForm; }, delegate(Form dialog)
 					{
-						hosted = Descendants(dialog).Contains(plugin.Page) && dialog.Text.Contains("MainTabPlugin");
+						hosted = TestApp.Descendants(dialog).Contains(plugin.Page) && dialog.Text.Contains("MainTabPlugin");
 						TestApp.FindButton(dialog, "Cancel").PerformClick();
 					});
 					app.ConfigurePlugin(plugin.PluginIdentifier);

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -42,11 +43,6 @@ namespace ZalroLia.PhotoManager.Tests
 		public void Write(string name, string sections)
 		{
 			File.WriteAllText(Folder + "ConfigFiles/" + name + ".config", "<Config>" + sections + "</Config>");
-		}
-
-		public string Read(string name)
-		{
-			return File.ReadAllText(Folder + "ConfigFiles/" + name + ".config");
 		}
 
 		/// <summary>As Main: the app, the splash while every listed plugin loads, the file system.</summary>
@@ -144,17 +140,19 @@ namespace ZalroLia.PhotoManager.Tests
 			timer.Start();
 		}
 
-		public static Button FindButton(Control parent, string text)
+		public static System.Collections.Generic.IEnumerable<Control> Descendants(Control parent)
 		{
 			foreach (Control c in parent.Controls)
 			{
-				if (c is Button && c.Text.Replace("&", "") == text)
-					return (Button)c;
-				Button found = FindButton(c, text);
-				if (found != null)
-					return found;
+				yield return c;
+				foreach (Control d in Descendants(c))
+					yield return d;
 			}
-			return null;
+		}
+
+		public static Button FindButton(Control parent, string text)
+		{
+			return Descendants(parent).OfType<Button>().FirstOrDefault(delegate(Button b) { return b.Text.Replace("&", "") == text; });
 		}
 
 		public static void Wait(Func<bool> done)
