@@ -148,9 +148,15 @@ namespace ZalroLia.PhotoManager.ThreadPool
 				
 				lock (_staticLock)
 				{
-					// _threadMustDie is set again on every round because the worker that exits
-					// clears it, so one worker leaves per round.
-					poolSize = _currPoolSize;
+					// The worker waited for leaves the list, and the next one is waited for in the
+					// next round. _threadMustDie is set again on every round because the worker
+					// that exits clears it.
+					_pooledThreads.Remove(worker);
+					poolSize = _pooledThreads.Count;
+					if (poolSize > 0)
+					{
+						worker = _pooledThreads[0];
+					}
 
 					_threadMustDie = true;
 				}
@@ -196,7 +202,7 @@ namespace ZalroLia.PhotoManager.ThreadPool
 						if (_busyThreadCount == _currPoolSize &&
 							Environment.TickCount - _lastNewThread > 5000 &&
 							(_highPrioJobs.Count + _medPrioJobs.Count + _lowPrioJobs.Count > 1) &&
-							_currPoolSize <= _maxPoolSize)
+							_currPoolSize < _maxPoolSize)
 						{
 							_lastKilledThread = Environment.TickCount;
 							StartWorkerThread();
@@ -212,8 +218,10 @@ namespace ZalroLia.PhotoManager.ThreadPool
 							{
 								lock (_staticLock)
 								{
-									// The flag makes the next worker that checks it exit.
+									// The flag makes the next worker that checks it exit; the next
+									// one retires 20 s later at the earliest.
 									_threadMustDie = true;
+									_lastKilledThread = Environment.TickCount;
 								}
 							}
 						}

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using Xunit;
 using ZalroLia.Data;
@@ -95,6 +96,43 @@ namespace ZalroLia.PhotoManager.Tests
 			finally
 			{
 				pool.Shutdown();
+			}
+		}
+
+		[Fact]
+		public void ShutdownWaitsForEachWorkerInTurnAndAbortsOneThatIsStuck()
+		{
+			ThreadPoolManager pool = new ThreadPoolManager(2, 2);
+			List<string> workers = new List<string>();
+			ManualResetEvent release = new ManualResetEvent(false);
+			bool aborted = false;
+			try
+			{
+				// One job a worker. The job on the worker started first ends; the other is stuck.
+				for (int i = 0; i < 2; i++)
+				{
+					pool.QueueJob(new Job(ThreadItemPriority.Normal, delegate
+					{
+						lock (workers)
+							workers.Add(Thread.CurrentThread.Name);
+						TestApp.Wait(delegate { lock (workers) return workers.Count == 2; });
+						if (Thread.CurrentThread.Name == workers.OrderBy(delegate(string name) { return int.Parse(name.Split(' ')[1]); }).First())
+							return null;
+						try { release.WaitOne(); }
+						catch (ThreadAbortException) { aborted = true; }
+						return null;
+					}));
+				}
+				TestApp.Wait(delegate { lock (workers) return workers.Count == 2; });
+
+				Thread shutdown = new Thread(pool.Shutdown);
+				shutdown.Start();
+				Assert.True(shutdown.Join(15000), "Shutdown did not end");
+				TestApp.Wait(delegate { return aborted; });
+			}
+			finally
+			{
+				release.Set();
 			}
 		}
 
