@@ -201,10 +201,11 @@ namespace ZalroLia.PhotoManager
             Type[] availableTypes = plugin.GetExportedTypes();
             List<PluginDescriptor> descriptors = new List<PluginDescriptor>();
 
-            // Enumerate types in the potential plugin assembly
+            // Enumerate types in the potential plugin assembly; abstract classes and interfaces
+            // cannot be created and are skipped.
             foreach (Type type in availableTypes)
             {
-                if (ImplementsIPlugin(type))
+                if (!type.IsAbstract && ImplementsIPlugin(type))
                 {
                     // plugin implements IPlugin, add it to the PluginTypes collection
                     // and create a descriptor for the plugin
@@ -276,10 +277,10 @@ namespace ZalroLia.PhotoManager
 					File.Copy(filename, destinationFile, true);
 				}
 			}
-			catch (IOException)
+			catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
 			{
-				// Any IOException, not only an existing file, is reported with the file-exists
-				// message.
+				// Any IOException or denied access, not only an existing file, is reported with the
+				// file-exists message.
 				MessageBox.Show(this, String.Format(CultureInfo.CurrentUICulture, ResourceHelper.GetString("PLUGINFILEEXISTS"), destinationFile));
 				return false;
 			}
@@ -319,8 +320,9 @@ namespace ZalroLia.PhotoManager
         private void AddPluginToListView(PluginDescriptor descriptor)
         {
             ListViewItem item = _listPlugins.Items.Add(new PluginInfoItem(descriptor));
-            // Falls back to the stock Windows logo icon when the plugin supplies no 32x32 icon.
-            Icon img = (descriptor.Instance.PluginIcon32x32 != null) ? descriptor.Instance.PluginIcon32x32 : SystemIcons.WinLogo;
+            // Falls back to the stock Windows logo icon when the plugin is not loaded or supplies
+            // no 32x32 icon.
+            Icon img = (descriptor.Instance != null && descriptor.Instance.PluginIcon32x32 != null) ? descriptor.Instance.PluginIcon32x32 : SystemIcons.WinLogo;
             _listPlugins.SmallImageList.Images.Add(img);
             item.ImageIndex = _listPlugins.SmallImageList.Images.Count - 1;
         }
@@ -331,8 +333,8 @@ namespace ZalroLia.PhotoManager
             {
                 PluginInfoItem item = _listPlugins.SelectedItems[0] as PluginInfoItem;
                 _buttonRemove.Enabled = true;
-                // Configure is offered only for plugins that expose a configuration page.
-                _buttonConfigure.Enabled = (null != item.Descriptor.Instance.ConfigurationPage);
+                // Configure is offered only for loaded plugins that expose a configuration page.
+                _buttonConfigure.Enabled = (null != item.Descriptor.Instance && null != item.Descriptor.Instance.ConfigurationPage);
             }
             else
             {

@@ -130,9 +130,8 @@ namespace ZalroLia.PhotoManager.PluginMgr
 			System.Collections.Generic.List<IArchiveProvider> lst = new System.Collections.Generic.List<IArchiveProvider> ();
 			foreach (PluginDescriptor pd in _plugins)
 				{
-				// Every descriptor must have a loaded Instance here, as it is dereferenced without
-				// a check.
-				if (pd.Instance.PluginType == ZalroLiaPluginType.ArchiveProvider)
+				// Descriptors that are not loaded yet have no Instance and are skipped.
+				if (pd.Instance != null && pd.Instance.PluginType == ZalroLiaPluginType.ArchiveProvider)
 					{
 					Assembly asm = pd.Instance.GetType().Assembly;
 					Type [] types = asm.GetExportedTypes();
@@ -141,10 +140,11 @@ namespace ZalroLia.PhotoManager.PluginMgr
 						Type [] interfaces = ty.GetInterfaces();
 						foreach (Type intf in interfaces)
 							{
-							if (intf.FullName == "ZalroLia.PluginLib.IArchiveProvider")
+							if (intf.FullName == "ZalroLia.PluginLib.IArchiveProvider" && !ty.IsAbstract)
 								{
 								// A new provider instance is created on every call. Types are
-								// matched by interface name rather than by type identity.
+								// matched by interface name rather than by type identity; abstract
+								// types cannot be created and are skipped.
 								lst.Add (asm.CreateInstance(ty.FullName) as IArchiveProvider);
 								}
 							}
@@ -198,9 +198,9 @@ namespace ZalroLia.PhotoManager.PluginMgr
 				IImageFormatProvider imageProvider = pd.Instance as IImageFormatProvider;
 				if (imageProvider != null)
 					{
-					// The fallback returns the first loaded provider listing the extension and is
-					// not cached. Unloaded plugins have a null Instance and are skipped.
-					if (Array.IndexOf<string>(imageProvider.SupportedExtensions, extension.Trim().ToLower()) != -1) 
+					// The fallback returns the first loaded provider listing the extension, in any
+					// case, and is not cached. Unloaded plugins have a null Instance and are skipped.
+					if (Array.Exists<string>(imageProvider.SupportedExtensions, delegate(string ext) { return ext.ToLower() == extension.Trim().ToLower(); })) 
 						{
 						return imageProvider;
 						}
@@ -214,7 +214,7 @@ namespace ZalroLia.PhotoManager.PluginMgr
 			{
 			foreach ( PluginDescriptor pd in this._plugins )
 				{
-				if (pd.Instance.PluginIdentifier == pluginID)
+				if (pd.Instance != null && pd.Instance.PluginIdentifier == pluginID)
 					{
 					return pd.Instance;
 					}

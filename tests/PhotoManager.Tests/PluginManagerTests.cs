@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -21,6 +22,16 @@ namespace ZalroLia.PhotoManager.Tests
 			});
 		}
 
+		/// <summary>Adds the file and returns whether a message box was shown.</summary>
+		private static bool AddShowsAMessage(PluginManagementForm form, string path)
+		{
+			bool shown = false;
+			ChooseFile(path);
+			TestApp.WhenShown(delegate(Form f) { return f.GetType().Name == "MessageBoxForm"; }, delegate(Form box) { shown = true; box.Close(); });
+			((Button)TestApp.Get(form, "_buttonAdd")).PerformClick();
+			return shown;
+		}
+
 		[Fact]
 		public void AddCopiesAPluginAssemblyLoadsListsAndSavesIt()
 		{
@@ -31,7 +42,7 @@ namespace ZalroLia.PhotoManager.Tests
 					PhotoManagerApp app = test.Start();
 					File.Delete(test.Folder + "Plugins/PhotoManager.Tests.dll");
 					string source = typeof(TestPlugin).Assembly.Location;
-					int exported = typeof(TestPlugin).Assembly.GetExportedTypes().Count(delegate(Type t) { return typeof(IPlugin).IsAssignableFrom(t); });
+					int exported = typeof(TestPlugin).Assembly.GetExportedTypes().Count(delegate(Type t) { return !t.IsAbstract && typeof(IPlugin).IsAssignableFrom(t); });
 
 					using (PluginManagementForm form = new PluginManagementForm())
 					{
@@ -52,7 +63,7 @@ namespace ZalroLia.PhotoManager.Tests
 		}
 
 		[Fact]
-		public void AddOfAFileThatIsNoAssemblyShowsTheErrorAndAddsNothing()
+		public void AddOfAFileThatIsNoAssemblyOrCannotBeCopiedShowsTheErrorAndAddsNothing()
 		{
 			TestApp.Sta(delegate
 			{
@@ -61,20 +72,45 @@ namespace ZalroLia.PhotoManager.Tests
 					PhotoManagerApp app = test.Start();
 					string bad = test.Folder + "Bad.dll";
 					File.WriteAllText(bad, "not an assembly");
-					string shown = null;
 
 					using (PluginManagementForm form = new PluginManagementForm())
 					{
 						form.Show();
-						ChooseFile(bad);
-						TestApp.WhenShown(delegate(Form f) { return f.GetType().Name == "MessageBoxForm"; }, delegate(Form box) { shown = box.GetType().Name; box.Close(); });
-						((Button)TestApp.Get(form, "_buttonAdd")).PerformClick();
+						Assert.True(AddShowsAMessage(form, bad));
+						Assert.False(File.Exists(test.Folder + "Plugins/Bad.dll"));
 
-						Assert.NotNull(shown);
+						// A plugin folder that denies writing, even to root: sysfs refuses new files.
+						Directory.Delete(test.Folder + "Plugins", true);
+						Process.Start("ln", "-s /sys " + test.Folder + "Plugins").WaitForExit();
+						Assert.True(AddShowsAMessage(form, typeof(TestPlugin).Assembly.Location));
+
 						Assert.Empty(((ListView)TestApp.Get(form, "_listPlugins")).Items);
 						Assert.Empty(app.PluginManager.GetDescriptors());
-						Assert.False(File.Exists(test.Folder + "Plugins/Bad.dll"));
 						Assert.Equal(0, new ConfigManager(app, "plugins").GetInt32Value("Plugins", "Count", 0));
+					}
+				}
+			});
+		}
+
+		[Fact]
+		public void PluginsNotLoadedYetAreListedWithoutConfigureAndPassedOverByLookups()
+		{
+			TestApp.Sta(delegate
+			{
+				using (TestApp test = new TestApp(typeof(ControlTabPlugin), typeof(ArchivePlugin)))
+				{
+					// As while Main loads the plugins: the first is loaded, the second not yet.
+					PhotoManagerApp app = test.Start(1);
+					Assert.Null(app.PluginManager.GetPlugin(TestPlugin.IdOf(typeof(ArchivePlugin))));
+					Assert.Empty(app.PluginManager.GetArchiveProviders());
+
+					using (PluginManagementForm form = new PluginManagementForm())
+					{
+						form.Show();
+						ListView list = (ListView)TestApp.Get(form, "_listPlugins");
+						Assert.Equal(new string[] { "True", "False" }, list.Items.Cast<ListViewItem>().Select(delegate(ListViewItem i) { return i.SubItems[3].Text; }));
+						list.Items[1].Selected = true;
+						Assert.False(((Button)TestApp.Get(form, "_buttonConfigure")).Enabled);
 					}
 				}
 			});

@@ -207,11 +207,12 @@ namespace ZalroLia.PhotoManager.Tests
 					PhotoManagerApp app = test.Start();
 					FormatPlugin first = test.Plugin<FormatPlugin>();
 
-					Assert.Equal(new string[] { "jpg", "png", "tif" }, app.SupportedExtensions);
+					Assert.Equal(new string[] { "jpg", "png", "tif", "bmp" }, app.SupportedExtensions);
 					Assert.True(app.IsSupportedImageExtension("JPG"));
 					Assert.False(app.IsSupportedImageExtension("gif"));
 					Assert.Same(first, app.GetImageFormatProvider(".TIF"));
 					Assert.Same(first, app.GetImageFormatProvider("png"));
+					Assert.IsType<OtherFormatPlugin>(app.GetImageFormatProvider("bmp"));
 					Assert.Null(app.GetImageFormatProvider("gif"));
 					Assert.Same(first, app.MainImageViewer);
 				}

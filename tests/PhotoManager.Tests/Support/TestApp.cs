@@ -45,14 +45,17 @@ namespace ZalroLia.PhotoManager.Tests
 			File.WriteAllText(Folder + "ConfigFiles/" + name + ".config", "<Config>" + sections + "</Config>");
 		}
 
-		/// <summary>As Main: the app, the splash while every listed plugin loads, the file system.</summary>
-		public PhotoManagerApp Start()
+		/// <summary>
+		/// As Main: the app, the splash while every listed plugin loads (or only the first
+		/// <paramref name="loaded"/>, as while Main is still loading), the file system.
+		/// </summary>
+		public PhotoManagerApp Start(int loaded = int.MaxValue)
 		{
 			App = new PhotoManagerApp();
 			SetStatic(typeof(PhotoManagerApp), "_theApp", App);
 			SplashScreen.Show();
 			Wait(delegate { SplashForm splash = GetStatic(typeof(SplashScreen), "_splashForm") as SplashForm; return splash != null && splash.Showing; });
-			foreach (PluginMgr.PluginDescriptor desc in App.PluginManager.GetDescriptors())
+			foreach (PluginMgr.PluginDescriptor desc in App.PluginManager.GetDescriptors().Take(loaded))
 				App.PluginManager.LoadPlugin(desc);
 			Invoke(App, "InitFileSystem");
 			SplashScreen.Close();

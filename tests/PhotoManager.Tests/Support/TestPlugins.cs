@@ -99,6 +99,11 @@ namespace ZalroLia.PhotoManager.Tests
 		public override ZalroLiaPluginType PluginType { get { return ZalroLiaPluginType.ArchiveProvider; } }
 	}
 
+	/// <summary>An abstract base, which Add and the archive providers must pass over.</summary>
+	public abstract class AbstractArchivePlugin : ArchivePlugin
+	{
+	}
+
 	public class FormatPlugin : TestPlugin, IImageFormatProvider, IImageViewer
 	{
 		public virtual string[] SupportedExtensions { get { return new string[] { "jpg", "png" }; } }
@@ -106,7 +111,7 @@ namespace ZalroLia.PhotoManager.Tests
 
 	public class OtherFormatPlugin : FormatPlugin
 	{
-		public override string[] SupportedExtensions { get { return new string[] { "PNG", "tif" }; } }
+		public override string[] SupportedExtensions { get { return new string[] { "PNG", "tif", "BMP" }; } }
 	}
 
 	/// <summary>
