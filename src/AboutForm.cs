@@ -243,6 +243,7 @@ namespace ZalroLia.PhotoManager {
 						GraphicsUnit.Pixel,
 						attr);
 					e.Graphics.Restore(gs);
+					attr.Dispose();
 					}
 				// Blank lines have no bitmap but still advance y, which keeps positions matching
 				// _scrollHeight.
@@ -326,15 +327,17 @@ namespace ZalroLia.PhotoManager {
 				if (!isEmpty) {
 					Bitmap bmp = new Bitmap(_lineSizes[i].Width, _lineSizes[i].Height);
 					bmp.MakeTransparent(Color.White);
+					Graphics bmpGraphics = System.Drawing.Graphics.FromImage(bmp);
 					TextUtils.DrawText(
 						s,
-						System.Drawing.Graphics.FromImage(bmp),
+						bmpGraphics,
 						new Rectangle(new Point(0,0), _lineSizes[i]),
 						new Rectangle(new Point(0,0), _lineSizes[i]),
 						f,
 						color,
 						DrawTextFlags.DT_SINGLELINE,
 						Color.White);
+					bmpGraphics.Dispose();
 					_lineBitmaps[i] = bmp;
 					}
 				// Total height includes one margin per line; the scroll wrap test in Timer_Elapsed
@@ -398,20 +401,21 @@ namespace ZalroLia.PhotoManager {
 		/// Clean up any resources being used.
 		/// </summary>
 		protected override void Dispose( bool disposing ) {
-			// Cleanup runs only when components is non-null; _lineBitmaps stays null until the
-			// first paint.
-			if( disposing && components != null ) {
-				foreach(Bitmap bmp in _lineBitmaps) {
-					if (bmp != null) {
-						bmp.Dispose();
+			// _lineBitmaps stays null until the first paint; the three fonts are never set.
+			if( disposing ) {
+				if (_lineBitmaps != null) {
+					foreach(Bitmap bmp in _lineBitmaps) {
+						if (bmp != null) {
+							bmp.Dispose();
+							}
 						}
 					}
 				_backgroundImage.Dispose();
 				_timer.Dispose();
-				_regFont.Dispose();
-				_boldFont.Dispose();
-				_underlineFont.Dispose();
-				components.Dispose();
+				if (_regFont != null) _regFont.Dispose();
+				if (_boldFont != null) _boldFont.Dispose();
+				if (_underlineFont != null) _underlineFont.Dispose();
+				if (components != null) components.Dispose();
 			}
 			base.Dispose( disposing );
 		}

@@ -414,8 +414,10 @@ namespace ZalroLia.PhotoManager
 
 		private void OnPluginManagerMenuItem_Clicked(object sender, System.EventArgs e)
 		{
-			PluginManagementForm formPluginManager=new PluginManagementForm();
-			formPluginManager.ShowDialog(this);
+			using (PluginManagementForm formPluginManager=new PluginManagementForm())
+			{
+				formPluginManager.ShowDialog(this);
+			}
 		}
 
 		private void OnEditPreferencesMenuItem_Clicked(object sender, System.EventArgs e)

@@ -73,8 +73,13 @@ namespace ZalroLia.PhotoManager
 			{
 			if (disposing)
 				{
-				// This font is created in the constructor and owned by the form.
+				// This font is created in the constructor and owned by the form, as are the
+				// icon copies made by AddIcon.
 				_labelFont.Dispose();
+				foreach (Icon icon in _icons)
+					{
+					icon.Dispose();
+					}
 				if (components != null) 
 					{
 					components.Dispose();
@@ -224,8 +229,9 @@ namespace ZalroLia.PhotoManager
 			int width = Size.Width;
 			// Subract some for the margins
 			width -= (_iconMargins * 2);
-			// For the 336 px form, (336 - 80) / 56 + 2 = 6 icons per row.
-			int iconsPerRow = width / (_iconSpacing + _iconWidth ) + 2;
+			// For the 336 px form, (336 - 80) / 56 + 1 = 5 icons per row, as SplashForm_Paint lays
+			// them out.
+			int iconsPerRow = width / (_iconSpacing + _iconWidth ) + 1;
 			// Determine the number of rows, and the resulting
 			// form height.
 			int numRows = _icons.Count / iconsPerRow + 1;
@@ -290,9 +296,9 @@ namespace ZalroLia.PhotoManager
 					string [] lines = new string[2];
 					int front = label.Length / 4;
 					int end = label.Length * 3 / 4;
-					// Looks for a space starting a quarter of the way in. If there is none, the
-					// label is cut at half its length, even mid-word.
-					int mid = label.IndexOf(" ",front,end);
+					// Looks for a space between a quarter and three quarters of the way in. If
+					// there is none, the label is cut at half its length, even mid-word.
+					int mid = label.IndexOf(" ",front,end - front);
 					if ( mid == -1 )
 						{
 						mid = label.Length / 2;

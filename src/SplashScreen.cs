@@ -64,9 +64,11 @@ namespace ZalroLia.PhotoManager
 				return;
 			}
       
-			if (_splashForm == null)
+			// As PluginLoaded does, waits until the splash thread has created and shown the form,
+			// so that a form created after this call cannot stay open.
+			while (_splashForm == null || !_splashForm.Showing)
 			{ // window not yet shown...
-				return;
+				Thread.Sleep(50);
 			}
 
 			try

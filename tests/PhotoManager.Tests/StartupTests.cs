@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.IO;
 using System.Reflection;
 using System.Threading;
@@ -50,6 +51,29 @@ namespace ZalroLia.PhotoManager.Tests
 				Assert.True(main.Join(30000), "Main did not end after the window closed");
 				Assert.True(File.Exists(test.Folder + "ConfigFiles/imgfmtmapping.config"));
 			}
+		}
+
+		[Fact]
+		public void TheSplashClosesWhenCloseComesBeforeItsFormAndGrowsWithEveryRowOfIcons()
+		{
+			SplashScreen.Show();
+			Thread splashThread = (Thread)TestApp.GetStatic(typeof(SplashScreen), "_splashThread");
+			SplashScreen.Close();
+			Assert.True(splashThread.Join(10000), "The splash form stayed open");
+
+			TestApp.Sta(delegate
+			{
+				using (SplashForm splash = new SplashForm())
+				{
+					splash.Show();
+					int baseHeight = splash.Height;
+					// Icons a row as the paint lays them out; one more than two rows opens a third.
+					int perRow = (splash.Width - 2 * 40) / (24 + 32) + 1;
+					for (int i = 0; i <= 2 * perRow; i++)
+						splash.AddIcon(SystemIcons.Application, "Plugin " + i);
+					Assert.True(splash.Height >= baseHeight + 24 + 2 * (32 + 24) + 32, "The third row is below the form");
+				}
+			});
 		}
 
 		[Fact]
