@@ -150,9 +150,9 @@ namespace ZalroLia.PhotoManager
 			// reads the XML.
 			retString = retString.Replace("$$LEVEL$$", debugLevelStr);
 			retString = retString.Replace("$$PATH$$", loggingFolder);
-			// ASCII encoding turns any non-ASCII character in the folder path into '?', so such a
-			// path will not match the folder.
-			byte[] ba = System.Text.Encoding.ASCII.GetBytes(retString);
+			// UTF-8, as the template's XML declaration says, keeps non-ASCII characters in the
+			// folder path.
+			byte[] ba = System.Text.Encoding.UTF8.GetBytes(retString);
 
 			MemoryStream ms = new MemoryStream(ba);
 			try 

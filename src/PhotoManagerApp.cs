@@ -223,10 +223,9 @@ namespace ZalroLia.PhotoManager
 
 			lock(_messageSubscriptions)
 			{
-				// Ids above 4096 must have at least one subscriber or this throws, because
-				// plugin-registered ids start at 4096; 4096 itself and the built-in ids pass even
-				// with no subscribers.
-				if(message > 4096 && !_messageSubscriptions.ContainsKey(message))
+				// Plugin-registered ids start at 4096 and must have at least one subscriber or this
+				// throws; the built-in ids pass even with no subscribers.
+				if(message >= 4096 && !_messageSubscriptions.ContainsKey(message))
 					throw new ArgumentException("Attempt to send unregistered message: MessageID: " + message);
 
 				// Script triggers run before plugins are notified, and they run inside the
@@ -237,7 +236,9 @@ namespace ZalroLia.PhotoManager
 				if (!_messageSubscriptions.ContainsKey(message))
 					return;
 
-				List<Guid> lstPlugins = _messageSubscriptions[message];
+				// A copy, so a handler that unsubscribes on this thread does not change the list
+				// being enumerated.
+				Guid[] lstPlugins = _messageSubscriptions[message].ToArray();
 
 				foreach(Guid id in lstPlugins)
 				{
@@ -316,7 +317,7 @@ namespace ZalroLia.PhotoManager
 				pluginIDs.Remove(pluginID);
 
 				// The key is dropped once its last subscriber leaves. After that, sending a
-				// plugin-registered id (above 4096) throws until someone subscribes again.
+				// plugin-registered id (4096 and above) throws until someone subscribes again.
 				if (pluginIDs.Count == 0)
 					_messageSubscriptions.Remove(message);
 			}
@@ -943,7 +944,6 @@ namespace ZalroLia.PhotoManager
 
 					PhotoManagerApp.TheApp.Logger.Info("Running threaded script " + _codeItem.ScriptName);
 					_scriptEngine.Run();
-					_scriptEngine.Dispose();
 					PhotoManagerApp.TheApp.SendEventMessage(EventMessage.SCRIPT_EXECUTION_COMPLETE, new ScriptExecutionEventMessageArgs(_codeItem));
 				}
 				finally
@@ -951,6 +951,7 @@ namespace ZalroLia.PhotoManager
 					_scriptEngine.ScriptException -= new ScriptExeceptionHandler(ScriptEngine_ScriptException);
 					_scriptEngine.CompileError -= new CompileErrorHandler(ScriptEngine_CompileError);
 					_scriptEngine.ExecutionComplete -= new EventHandler(ScriptEngine_ExecutionComplete);
+					_scriptEngine.Dispose();
 				}
 				return null;
 			}

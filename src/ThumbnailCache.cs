@@ -81,8 +81,11 @@ namespace ZalroLia.PhotoManager
 
 			MemoryStream bitStream=new MemoryStream(imageData);
 			// The bitmap is copied so the returned image no longer depends on the stream it was
-			// decoded from.
-			return new Bitmap(Bitmap.FromStream(bitStream));
+			// decoded from; the decoded image itself is released.
+			using (Image decoded=Bitmap.FromStream(bitStream))
+			{
+				return new Bitmap(decoded);
+			}
 			
 		}}
 
@@ -167,7 +170,7 @@ namespace ZalroLia.PhotoManager
 			}
 
 			indexFile.Close();
-			_cacheModified=true;
+			_cacheModified=false;
 		}}
 		#endregion
 

@@ -72,11 +72,14 @@ namespace ZalroLia.PhotoManager.Configuration
 
             try
             {
-                // Only FormatException is caught; a number too large for Int32 throws
-                // OverflowException.
+                // A value that is not a number, or too large for Int32, gives the default.
                 return Convert.ToInt32(value);
             }
             catch (System.FormatException)
+            {
+                return defaultValue;
+            }
+            catch (System.OverflowException)
             {
                 return defaultValue;
             }

@@ -30,7 +30,7 @@ namespace ZalroLia.PhotoManager.Tests
 	public class MessageAndScriptTests
 	{
 		[Fact]
-		public void SentMessagesReachEverySubscriberEvenWhenOneThrows()
+		public void SentMessagesReachEverySubscriberEvenWhenOneThrowsOrUnsubscribes()
 		{
 			TestApp.Sta(delegate
 			{
@@ -54,11 +54,15 @@ namespace ZalroLia.PhotoManager.Tests
 					Assert.Equal(1, other.Received.FindAll(delegate(int m) { return m == message; }).Count);
 					Assert.Equal(new object[] { "MainTabPlugin" }, args.GetAllResponses());
 
-					app.UnsubscribeEventMessage(thrower.PluginIdentifier, message);
+					thrower.Throws = false;
+					thrower.Unsubscribes = true;
+					app.SendEventMessage(message, new EventMessageArgs());
+					Assert.Equal(2, other.Received.FindAll(delegate(int m) { return m == message; }).Count);
+
 					app.UnsubscribeEventMessage(other.PluginIdentifier, message);
 					Assert.Throws<ArgumentException>(delegate { app.SendEventMessage(message, new EventMessageArgs()); });
 					Assert.Throws<ArgumentException>(delegate { app.SendEventMessage(5000, new EventMessageArgs()); });
-					app.SendEventMessage(4096, new EventMessageArgs());
+					Assert.Throws<ArgumentException>(delegate { app.SendEventMessage(4096, new EventMessageArgs()); });
 				}
 			});
 		}

@@ -137,21 +137,22 @@ namespace ZalroLia.PhotoManager.Tests
 		}
 
 		[Theory]
-		[InlineData(3, false)]
-		[InlineData(9, true)]
-		public void TheLogFileInTheDataFolderFollowsTheConfiguredLevel(int level, bool infoWritten)
+		[InlineData(3, false, "data")]
+		[InlineData(9, true, "d\u00e4t\u00e4")]
+		public void TheLogFileInTheDataFolderFollowsTheConfiguredLevel(int level, bool infoWritten, string dataFolder)
 		{
 			TestApp.Sta(delegate
 			{
 				using (TestApp test = new TestApp())
 				{
+					Environment.SetEnvironmentVariable("XDG_DATA_HOME", test.Folder + dataFolder);
 					test.Write("PhotoManager", "<Logging><LogLevel>" + level + "</LogLevel></Logging>");
 					PhotoManagerApp app = test.Start();
 					app.Logger.Info("an info line");
 					app.Logger.Error("an error line");
 
 					string log;
-					using (FileStream stream = new FileStream(test.Folder + "data/ZalroLia/PhotoManager.log", FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+					using (FileStream stream = new FileStream(test.Folder + dataFolder + "/ZalroLia/PhotoManager.log", FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
 					using (StreamReader reader = new StreamReader(stream))
 						log = reader.ReadToEnd();
 					Assert.Contains("an error line", log);

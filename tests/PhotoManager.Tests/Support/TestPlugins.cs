@@ -19,6 +19,7 @@ namespace ZalroLia.PhotoManager.Tests
 		public List<int> Received = new List<int>();
 		public bool? ShutdownAnswer;
 		public bool Throws;
+		public bool Unsubscribes;
 		public Panel Page;
 		public int Applied;
 		public int Cancelled;
@@ -60,6 +61,8 @@ namespace ZalroLia.PhotoManager.Tests
 		{
 			lock (Received)
 				Received.Add(message);
+			if (Unsubscribes)
+				App.UnsubscribeEventMessage(PluginIdentifier, message);
 			if (Throws)
 				throw new InvalidOperationException("handler failed");
 			if (message == (int)EventMessage.APP_SHUTDOWN && ShutdownAnswer.HasValue)
