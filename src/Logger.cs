@@ -105,16 +105,16 @@ namespace ZalroLia.PhotoManager
 
 		public void InitLogger(int debugLevel, string loggingFolder)
 		{
-			string retString;
-			Assembly ass = Assembly.GetExecutingAssembly(); 
+			string appenderXml;
+			Assembly assembly = Assembly.GetExecutingAssembly(); 
 			// The configuration template is an embedded resource named after the assembly, so
 			// renaming the assembly also changes the resource name looked up here.
-			Stream strm = ass.GetManifestResourceStream(ass.GetName().Name + ".FileAppender.xml");
+			Stream strm = assembly.GetManifestResourceStream(assembly.GetName().Name + ".FileAppender.xml");
 
 			try
 			{
 				StreamReader sr = new StreamReader(strm);
-				retString = sr.ReadToEnd();
+				appenderXml = sr.ReadToEnd();
 				sr.Close();
 			}
 			finally
@@ -148,11 +148,11 @@ namespace ZalroLia.PhotoManager
 			_logLevel = debugLevel;
 			// The $$LEVEL$$ and $$PATH$$ placeholders in the template are filled in before log4net
 			// reads the XML.
-			retString = retString.Replace("$$LEVEL$$", debugLevelStr);
-			retString = retString.Replace("$$PATH$$", loggingFolder);
+			appenderXml = appenderXml.Replace("$$LEVEL$$", debugLevelStr);
+			appenderXml = appenderXml.Replace("$$PATH$$", loggingFolder);
 			// UTF-8, as the template's XML declaration says, keeps non-ASCII characters in the
 			// folder path.
-			byte[] ba = System.Text.Encoding.UTF8.GetBytes(retString);
+			byte[] ba = System.Text.Encoding.UTF8.GetBytes(appenderXml);
 
 			MemoryStream ms = new MemoryStream(ba);
 			try 

@@ -133,15 +133,15 @@ namespace ZalroLia.PhotoManager
 
 			ret.Add(uncategorized);
 
-			IImageDbSerializer serialize = GetDefaultDbSerializer();
+			IImageDbSerializer serializer = GetDefaultDbSerializer();
 
-			if (serialize == null)
+			if (serializer == null)
 				return ret;
 
-			int[] uncategorizedIDs = serialize.GetUncategorizedImages();
+			int[] uncategorizedIDs = serializer.GetUncategorizedImages();
 			uncategorized.ImageFileIDs.AddRange(uncategorizedIDs);
 
-			Album[] albums = serialize.GetAlbums();
+			Album[] albums = serializer.GetAlbums();
 
 			if (albums != null)
 			{
@@ -153,12 +153,12 @@ namespace ZalroLia.PhotoManager
 
 		public int[] GetAlbumThumbIDs(Album album)
 		{
-			IImageDbSerializer serialize = GetDefaultDbSerializer();
+			IImageDbSerializer serializer = GetDefaultDbSerializer();
 
-			if (serialize == null)
+			if (serializer == null)
 				return null;
 
-			return serialize.GetThumbIDs(album.ImageFileIDs.ToArray());
+			return serializer.GetThumbIDs(album.ImageFileIDs.ToArray());
 		}
 
 		public byte[] GetThumbnail(int thumbnailID)

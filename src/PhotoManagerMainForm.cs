@@ -433,13 +433,13 @@ namespace ZalroLia.PhotoManager
 			MenuItemWrapper selectedMenuItem = sender as MenuItemWrapper;
 
 			// find plugin with same name as sender
-			ZalroLia.PluginLib.IPlugin[] iiis=_application.PluginManager.GetPluginsByType(typeof(ZalroLia.PluginLib.IImageImporter));
-			foreach (ZalroLia.PluginLib.IImageImporter iii in iiis)
+			ZalroLia.PluginLib.IPlugin[] importers=_application.PluginManager.GetPluginsByType(typeof(ZalroLia.PluginLib.IImageImporter));
+			foreach (ZalroLia.PluginLib.IImageImporter importer in importers)
 			{
 				// Importers are matched to the menu item by plugin name, so every importer with
 				// that name is started.
-				if (iii.PluginName == selectedMenuItem.Name)
-					iii.StartImport(_application);
+				if (importer.PluginName == selectedMenuItem.Name)
+					importer.StartImport(_application);
 			}
 		}
 

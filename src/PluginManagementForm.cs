@@ -111,26 +111,26 @@ namespace ZalroLia.PhotoManager
 		// Event Handlers
         private void AddPluginButton_Click(object sender, EventArgs e)
         {
-            OpenFileDialog _dialog = new OpenFileDialog();
-            _dialog.CheckFileExists = true;
-            _dialog.Multiselect = false;
-            _dialog.ShowReadOnly = false;
-            _dialog.Title = "Add Plugin";
+            OpenFileDialog dialog = new OpenFileDialog();
+            dialog.CheckFileExists = true;
+            dialog.Multiselect = false;
+            dialog.ShowReadOnly = false;
+            dialog.Title = "Add Plugin";
             // An empty default leaves the dialog to choose its own starting folder on first use.
-            _dialog.InitialDirectory = CfgMgr.GetValue("Directories", "LastPluginDirectory", "");
+            dialog.InitialDirectory = CfgMgr.GetValue("Directories", "LastPluginDirectory", "");
 
-            if (DialogResult.OK != _dialog.ShowDialog(this))
+            if (DialogResult.OK != dialog.ShowDialog(this))
             {
                 return;
             }
 
             // Update the configuration
-            CfgMgr.SetValue("Directories", "LastPluginDirectory", System.IO.Path.GetDirectoryName(_dialog.FileName));
+            CfgMgr.SetValue("Directories", "LastPluginDirectory", System.IO.Path.GetDirectoryName(dialog.FileName));
             // The folder is remembered even when the file proves not to be a plugin, so the next
             // Add opens in the same place.
             CfgMgr.SaveConfig();
 
-            PluginDescriptor[] descriptors = GetPluginInfo(_dialog.FileName);
+            PluginDescriptor[] descriptors = GetPluginInfo(dialog.FileName);
             // Null means the assembly failed to load and the user has already seen the error; an
             // empty array means it loaded but exported no IPlugin types.
             if (null == descriptors)
@@ -142,7 +142,7 @@ namespace ZalroLia.PhotoManager
             {
                 // Nothing is registered if the copy fails, so the manager never holds descriptors
                 // whose file is absent from the plugin folder.
-                if (CopyToPluginFolder(_dialog.FileName))
+                if (CopyToPluginFolder(dialog.FileName))
                 {
                     foreach (PluginDescriptor descriptor in descriptors)
                     {
@@ -183,12 +183,12 @@ namespace ZalroLia.PhotoManager
 
         private PluginDescriptor[] GetPluginInfo(string filename)
         {
-            Assembly plugin = null;
+            Assembly pluginAssembly = null;
             try
             {
                 // LoadFrom loads into the current AppDomain, so the assembly stays loaded even if
                 // it exports no plugins.
-                plugin = Assembly.LoadFrom(filename);
+                pluginAssembly = Assembly.LoadFrom(filename);
             }
             catch (Exception e)
             {
@@ -198,7 +198,7 @@ namespace ZalroLia.PhotoManager
             }
 
 
-            Type[] availableTypes = plugin.GetExportedTypes();
+            Type[] availableTypes = pluginAssembly.GetExportedTypes();
             List<PluginDescriptor> descriptors = new List<PluginDescriptor>();
 
             // Enumerate types in the potential plugin assembly; abstract classes and interfaces
@@ -209,13 +209,13 @@ namespace ZalroLia.PhotoManager
                 {
                     // plugin implements IPlugin, add it to the PluginTypes collection
                     // and create a descriptor for the plugin
-                    PluginLib.IPlugin tmp = plugin.CreateInstance(type.FullName) as PluginLib.IPlugin;
-                    Guid identifier = tmp.PluginIdentifier;
-                    String name = tmp.PluginName;
+                    PluginLib.IPlugin instance = pluginAssembly.CreateInstance(type.FullName) as PluginLib.IPlugin;
+                    Guid identifier = instance.PluginIdentifier;
+                    String name = instance.PluginName;
                     // The descriptor stores only the bare file name, which matches where
                     // CopyToPluginFolder places the file.
                     PluginDescriptor descriptor = new PluginDescriptor(Path.GetFileName(filename), identifier, name, type.FullName);
-                    descriptor.LoadInSeparateDomain = tmp.LoadInSeparateDomain;
+                    descriptor.LoadInSeparateDomain = instance.LoadInSeparateDomain;
 
                     descriptors.Add(descriptor);
                 }

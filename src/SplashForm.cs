@@ -273,12 +273,12 @@ namespace ZalroLia.PhotoManager
 			while ( curCount < _icons.Count )
 				{
 				// Determine the x/y coordinates of this item
-				int xPos = curCount % iconsPerRow;
-				int yPos = curCount / iconsPerRow;
+				int column = curCount % iconsPerRow;
+				int row = curCount / iconsPerRow;
 				// Column 2 starts at 2 * 56 + 24 = 136 px. Rows start below the base height plus
 				// one spacing.
-				int xCoord = xPos * (_iconWidth + _iconSpacing) + _iconSpacing;
-				int yCoord = yPos * (_iconHeight + _iconSpacing ) + 
+				int xCoord = column * (_iconWidth + _iconSpacing) + _iconSpacing;
+				int yCoord = row * (_iconHeight + _iconSpacing ) + 
 					_defaultHeight + _iconSpacing;
 				Icon curIcon = _icons[curCount] as Icon;
 				// Get the x,y coordinates of the label

@@ -236,17 +236,17 @@ namespace ZalroLia.PhotoManager.PluginMgr
 			// Write out the number of plugins
 			cmgr.SetInt32Value("Plugins", "Count", _plugins.Count);
 			// Loop through and write out each config entry
-			int opId = 0;
+			int pluginIndex = 0;
 			// Sections run Plugin0 to Count-1. Leftover higher sections from a longer list are
 			// ignored on load, because only Count entries are read.
 			foreach (PluginDescriptor pd in _plugins)
 				{
-				string cfgLine = "Plugin" + opId.ToString();
-				cmgr.SetValue(cfgLine, "Name", pd.Name);
-				cmgr.SetValue(cfgLine, "Guid", pd.Identifier.ToString());
-				cmgr.SetValue(cfgLine, "Filename", pd.Filename);
-				cmgr.SetValue(cfgLine, "Typename", pd.TypeName);
-				++opId;
+				string section = "Plugin" + pluginIndex.ToString();
+				cmgr.SetValue(section, "Name", pd.Name);
+				cmgr.SetValue(section, "Guid", pd.Identifier.ToString());
+				cmgr.SetValue(section, "Filename", pd.Filename);
+				cmgr.SetValue(section, "Typename", pd.TypeName);
+				++pluginIndex;
 				}
 			// Save the configuration
 			cmgr.SaveConfig();
@@ -263,15 +263,15 @@ namespace ZalroLia.PhotoManager.PluginMgr
 			// Write out the number of image format mappings
 			cmgr.SetInt32Value("ImageMappings","Count", this._imageFormatPluginsByExtension.Count);
 			// Loop through and write out each config entry
-			int opId = 0;
+			int mappingIndex = 0;
 			// Hashtable enumeration order is not fixed, so a mapping's section number can change
 			// between saves.
 			foreach (string key in this._imageFormatPluginsByExtension.Keys)
 				{
-				string cfgLine = "Mapping" + opId.ToString();
-				cmgr.SetValue(cfgLine, "Extension", key);
-				cmgr.SetValue(cfgLine, "Guid", (this._imageFormatPluginsByExtension[key] as PluginDescriptor).Identifier.ToString());
-				++opId;
+				string section = "Mapping" + mappingIndex.ToString();
+				cmgr.SetValue(section, "Extension", key);
+				cmgr.SetValue(section, "Guid", (this._imageFormatPluginsByExtension[key] as PluginDescriptor).Identifier.ToString());
+				++mappingIndex;
 				}
 			// Save the configuration
 			cmgr.SaveConfig();
@@ -299,20 +299,20 @@ namespace ZalroLia.PhotoManager.PluginMgr
 
 
 		/// <summary>
-		/// Loads the plugins.xml file that contains information about the plugins.
+		/// Loads the plugins.config file that contains information about the plugins.
 		/// </summary>
 		private void LoadPluginsXml()
 			{
 			// Get the configuration information
 			IConfigManager cmgr = _app.GetConfigManager(_pluginsCfgFile);
-			int opCount = cmgr.GetInt32Value("Plugins","Count", 0);
-			// Empty the tool lists
+			int pluginCount = cmgr.GetInt32Value("Plugins","Count", 0);
+			// Empty the plugin list
 			_plugins.Clear();
 			// Loop through and add each config entry
-			for ( int opId = 0; opId < opCount; opId++ )
+			for ( int pluginIndex = 0; pluginIndex < pluginCount; pluginIndex++ )
 				{
 				// Get the configuration information for this plugin
-				string section = "Plugin" + opId.ToString();
+				string section = "Plugin" + pluginIndex.ToString();
 				// Read the name from the configuration
 				string pluginName = cmgr.GetValue(section,"Name","");
 				// An empty or missing Guid makes new Guid throw FormatException, which ends the
@@ -330,7 +330,7 @@ namespace ZalroLia.PhotoManager.PluginMgr
 
 
 		/// <summary>
-		/// Loads the imagemappings.xml file that contains information about the
+		/// Loads the imgfmtmapping.config file that contains information about the
 		/// image format mappings for image open operations
 		/// </summary>
 		private void LoadImageMappingsXml()
@@ -339,11 +339,11 @@ namespace ZalroLia.PhotoManager.PluginMgr
 			// whose Guid matches no plugin is dropped and will be gone on the next save.
 			IConfigManager cmgr = this._app.GetConfigManager(_imgMapCfgFile);
 			// Load the values from the configuration file
-			int opCount = cmgr.GetInt32Value("ImageMappings","Count", 0);
-			for ( int opId = 0; opId < opCount; opId++ )
+			int mappingCount = cmgr.GetInt32Value("ImageMappings","Count", 0);
+			for ( int mappingIndex = 0; mappingIndex < mappingCount; mappingIndex++ )
 				{
 				// Get the configuration information for this mapping
-				string section = "Mapping" + opId.ToString();
+				string section = "Mapping" + mappingIndex.ToString();
 				// Read the extension and plugin identifier from the configuration
 				string extension = cmgr.GetValue(section,"Extension","");
 				string guid = cmgr.GetValue(section,"Guid","");
@@ -376,8 +376,8 @@ namespace ZalroLia.PhotoManager.PluginMgr
 			if (!pluginDescriptor.Active) return;
 			if (pluginDescriptor.Instance is IImageFormatProvider)
 				{
-				IImageFormatProvider image = pluginDescriptor.Instance as IImageFormatProvider;
-				foreach (string ext in image.SupportedExtensions)
+				IImageFormatProvider provider = pluginDescriptor.Instance as IImageFormatProvider;
+				foreach (string ext in provider.SupportedExtensions)
 					{
 					// Extensions are stored lowercased and without duplicates.
 					if (!_supportedExtensions.Contains(ext.ToLower()))
