@@ -77,7 +77,7 @@ namespace ZalroLia.PhotoManager
 		internal PluginManager PluginManager { get { return _pluginMgr; } }
 
 		#endregion
-		#region IApplication Object Impelementation
+		#region IApplication Object Implementation
 
 		public IImageFormatProvider GetImageFormatProvider(string extension)
 		{
@@ -231,7 +231,7 @@ namespace ZalroLia.PhotoManager
 				// Script triggers run before plugins are notified, and they run inside the
 				// subscription lock, so an inline script that sends a message re-enters this
 				// method on the same thread.
-				PerformaAppMessageHandling(message, args);
+				PerformAppMessageHandling(message, args);
 
 				if (!_messageSubscriptions.ContainsKey(message))
 					return;
@@ -576,7 +576,7 @@ namespace ZalroLia.PhotoManager
 			}
 		}
 
-		private void PerformaAppMessageHandling(int message, EventMessageArgs args)
+		private void PerformAppMessageHandling(int message, EventMessageArgs args)
 		{
 			lock(_scriptTriggers)
 			{
