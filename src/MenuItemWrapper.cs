@@ -37,7 +37,7 @@ namespace ZalroLia.PhotoManager
 			base.OnClick(e);
 
 			// invoke the IMenuItem Clicked event...
-			if (null != (object)Clicked)
+			if (null != Clicked)
 			{
 				Clicked(this, e);
 			}

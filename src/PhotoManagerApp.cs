@@ -248,7 +248,7 @@ namespace ZalroLia.PhotoManager
 					// receive the message.
 					try
 					{
-						iPlugin.EventMessageHandler(message, (EventMessageArgs)args);
+						iPlugin.EventMessageHandler(message, args);
 					}
 					catch(Exception ex)
 					{
@@ -755,7 +755,7 @@ namespace ZalroLia.PhotoManager
 			foreach(PluginDescriptor desc in TheApp.PluginManager.GetDescriptors())
 			{
 				// Call LoadPlugin to register the plugin so calls to PluginManager.GetPlugin() are guarunteed to success in another plugin's constructor.
-				IPlugin plugin = TheApp.PluginManager.LoadPlugin(desc);
+				TheApp.PluginManager.LoadPlugin(desc);
 			}
 			
 			// Initialize the file system
@@ -773,7 +773,7 @@ namespace ZalroLia.PhotoManager
 			// unhooked and configs are saved.
 			Application.Run(_theApp._mainForm);
 
-			(_theApp.ThreadPool as ThreadPoolManager).Shutdown();
+			_theApp._threadPool.Shutdown();
 			AppCleanup(_theApp);
 		}
 

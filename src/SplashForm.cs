@@ -63,7 +63,7 @@ namespace ZalroLia.PhotoManager
 			string fontSize = _resHelper.GetString("SPLASHICONLABELFONTSIZE");
 			// Throws FormatException if the resource string is not an integer.
 			int size = Convert.ToInt32(fontSize);
-			_labelFont = new Font(_resHelper.GetString("SPLASHICONLABELFONT"),(float)size);	
+			_labelFont = new Font(_resHelper.GetString("SPLASHICONLABELFONT"),size);	
 			}
 		#endregion // Constructors
 
@@ -266,7 +266,6 @@ namespace ZalroLia.PhotoManager
 			// The layout here uses +1 per row. With the 336 px form this is (336 - 80) / 56 + 1 =
 			// 5 icons per row.
 			int iconsPerRow = width / (_iconSpacing + _iconWidth) + 1;
-			int numRows = _icons.Count / iconsPerRow + 1;
 
 			// Loop through the item list
 			int curCount = 0;
@@ -282,7 +281,7 @@ namespace ZalroLia.PhotoManager
 					_defaultHeight + _iconSpacing;
 				Icon curIcon = _icons[curCount] as Icon;
 				// Get the x,y coordinates of the label
-				int labelX = xCoord + (int)(_iconSpacing/2);
+				int labelX = xCoord + _iconSpacing/2;
 				int labelY = yCoord + _iconHeight + (_iconSpacing>>2);
 				string label = this._labels[curCount];
 				// Compute the width of the label

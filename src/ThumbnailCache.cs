@@ -192,7 +192,7 @@ namespace ZalroLia.PhotoManager
 
 			for (int i=0; i<name.Length; i++)
 			{
-				int c=(int)name[i];
+				int c=name[i];
 				// hash * 33 + c, wrapping modulo 2^64 because the code is unchecked. For "A" (65)
 				// the result is 5381*33+65 = 177638.
 				hash=((hash<<5)+hash)+(ulong)c;
