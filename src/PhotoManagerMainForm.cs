@@ -237,36 +237,36 @@ namespace ZalroLia.PhotoManager
 			this._fileMenuItem.Items.AddRange(new ZalroLia.PluginLib.IMenuItem[]{this._fileImportMenuItem,this._exitMenuItem});
 
 			// 
-			// uiHandlerMenuItem_FILE
+			// _fileMenuItem
 			// 
 			this._fileMenuItem.Text = "&File";
 			this._fileMenuItem.MenuIDTag = ZalroLia.PluginLib.MenuIDTagEnum.MnuFILE;
 			// 
-			// uiHandlerMenuItem_EDIT
+			// _editMenuItem
 			// 
 			this._editMenuItem.Items.AddRange(new ZalroLia.PluginLib.IMenuItem[]{this._editPreferencesMenuItem});
 			this._editMenuItem.Text = "&Edit";
 			this._editMenuItem.MenuIDTag = ZalroLia.PluginLib.MenuIDTagEnum.MnuEDIT;
 			// 
-			// uiHandlerMenuItem_TOOLS
+			// _toolsMenuItem
 			// 
 			this._toolsMenuItem.Items.AddRange(new ZalroLia.PluginLib.IMenuItem[]{this._pluginManagerMenuItem});
 			this._toolsMenuItem.MenuIDTag = ZalroLia.PluginLib.MenuIDTagEnum.MnuTOOLS;
 			this._toolsMenuItem.Text = "&Tools";
 			// 
-			// uiHandlerMenuItem_WINDOWS
+			// _windowsMenuItem
 			// 
 			this._windowsMenuItem.MenuIDTag = ZalroLia.PluginLib.MenuIDTagEnum.MnuWINDOWS;
 			this._windowsMenuItem.Text = "&Windows";
 			// 
-			// uiHandlerMenuItem_HELP
+			// _helpMenuItem
 			// 
 			this._helpMenuItem.Items.AddRange(new ZalroLia.PluginLib.IMenuItem[]{this._helpAboutMenuItem});
 			this._helpMenuItem.MenuIDTag = ZalroLia.PluginLib.MenuIDTagEnum.MnuHELP;
 			this._helpMenuItem.Text = "&Help";
 
 			// 
-			// menuItemSubmenu_PluginManager
+			// _pluginManagerMenuItem
 			// 
 			this._pluginManagerMenuItem.Text = "&Plugin Manager...";
 			this._pluginManagerMenuItem.Clicked += new EventHandler(OnPluginManagerMenuItem_Clicked);
@@ -276,7 +276,7 @@ namespace ZalroLia.PhotoManager
 			this._pluginManagerMenuItem.MenuIDTag = ZalroLia.PluginLib.MenuIDTagEnum.MnuTOOLS_PLUGINMGR;
 
 			// 
-			// menuItemSubmenu_EditPreferences
+			// _editPreferencesMenuItem
 			// 
 			this._editPreferencesMenuItem.Text = "&Preferences...";
 			this._editPreferencesMenuItem.Clicked += new EventHandler(OnEditPreferencesMenuItem_Clicked);
@@ -284,14 +284,14 @@ namespace ZalroLia.PhotoManager
 			this._editPreferencesMenuItem.MenuIDTag = ZalroLia.PluginLib.MenuIDTagEnum.MnuEDIT_PREFERENCES;
 
 			// 
-			// uiHandlerMenuItem_FILEIMPORT
+			// _fileImportMenuItem
 			//
 			this._fileImportMenuItem.Text = "&Import";
 			this._fileImportMenuItem.ParentMenuItem=this._fileMenuItem;
 			this._fileImportMenuItem.MenuIDTag = ZalroLia.PluginLib.MenuIDTagEnum.MnuFILE_IMPORT;
 
 			// 
-			// menuItemSubmenu_FileExit
+			// _exitMenuItem
 			// 
 			this._exitMenuItem.Text = "E&xit";
 			this._exitMenuItem.Clicked += new EventHandler(OnExitMenuItem_Clicked);
@@ -299,7 +299,7 @@ namespace ZalroLia.PhotoManager
 			this._exitMenuItem.MenuIDTag = ZalroLia.PluginLib.MenuIDTagEnum.MnuFILE_EXIT;
 
 			// 
-			// menuItem_HELPABOUT
+			// _helpAboutMenuItem
 			// 
 			this._helpAboutMenuItem.Text = "&About...";
 			// This item uses Click, while the others use Clicked from the wrapper.
