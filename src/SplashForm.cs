@@ -226,12 +226,7 @@ namespace ZalroLia.PhotoManager
 		public void UpdateFormSize()
 			{
 			// Step one: determine how many icons we can place horizontally.
-			int width = Size.Width;
-			// Subract some for the margins
-			width -= (_iconMargins * 2);
-			// For the 336 px form, (336 - 80) / 56 + 1 = 5 icons per row, as SplashForm_Paint lays
-			// them out.
-			int iconsPerRow = width / (_iconSpacing + _iconWidth ) + 1;
+			int iconsPerRow = GetIconsPerRow();
 			// Determine the number of rows, and the resulting
 			// form height.
 			int numRows = _icons.Count / iconsPerRow + 1;
@@ -261,11 +256,7 @@ namespace ZalroLia.PhotoManager
 				_showing = true;
 				}
 			// Determine the initial parameters.
-			int width = this.Width;
-			width -= _iconMargins * 2;
-			// The layout here uses +1 per row. With the 336 px form this is (336 - 80) / 56 + 1 =
-			// 5 icons per row.
-			int iconsPerRow = width / (_iconSpacing + _iconWidth) + 1;
+			int iconsPerRow = GetIconsPerRow();
 
 			// Loop through the item list
 			int curCount = 0;
@@ -341,6 +332,17 @@ namespace ZalroLia.PhotoManager
 
 
 		#region Private helper functions
+		/// <summary>
+		/// How many icons fit in a row once the margins are taken off. UpdateFormSize and the
+		/// paint both use it, so the form is sized for the rows it paints. For the 336 px form,
+		/// (336 - 80) / 56 + 1 = 5 icons per row.
+		/// </summary>
+		private int GetIconsPerRow()
+			{
+			int width = Width - _iconMargins * 2;
+			return width / (_iconSpacing + _iconWidth) + 1;
+			}
+
 		private int GetLabelWidth(Graphics g, string label)
 			{
 			Win32.SIZE textSize = new Win32.SIZE();
