@@ -193,6 +193,7 @@ namespace ZalroLia.PhotoManager.PluginMgr
 				}
 			// Indexing the extensions hasn't progressed this far - so
 			// we need to enumerate them.
+			string wanted = extension.Trim().ToLower();
 			foreach (PluginDescriptor pd in this._plugins)
 				{
 				IImageFormatProvider imageProvider = pd.Instance as IImageFormatProvider;
@@ -200,7 +201,7 @@ namespace ZalroLia.PhotoManager.PluginMgr
 					{
 					// The fallback returns the first loaded provider listing the extension, in any
 					// case, and is not cached. Unloaded plugins have a null Instance and are skipped.
-					if (Array.Exists<string>(imageProvider.SupportedExtensions, delegate(string ext) { return ext.ToLower() == extension.Trim().ToLower(); })) 
+					if (Array.Exists<string>(imageProvider.SupportedExtensions, delegate(string ext) { return ext.ToLower() == wanted; })) 
 						{
 						return imageProvider;
 						}
